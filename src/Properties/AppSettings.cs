@@ -12,5 +12,14 @@ namespace App.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:8000/update.xml")]
+        public string UPDATE {
+            get {
+                return ((string)(this["UPDATE"]));
+            }
+        }
     }
 }
