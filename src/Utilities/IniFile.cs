@@ -27,7 +27,7 @@ namespace App.Utilities
                 //System.Text.Encoding.Default支持中文写入
                 try
                 {
-                    write.Write("【INFO】   ");
+                    write.Write("[INFO]");
                     write.Close();
                 }
                 catch (Exception e)
