@@ -279,12 +279,12 @@ namespace App
                 {
                     if (paths[i].Trim() != "")
                     {
-                        path = path + "]" + paths[i].Trim();
+                        path = path + Path.DirectorySeparatorChar + paths[i].Trim();
                         EnsureUnderStartupPath(path);
                         if (!Directory.Exists(path)) Directory.CreateDirectory(path);
                     }
                 }
-                path = path + "]" + paths[paths.Length-1];
+                path = path + Path.DirectorySeparatorChar + paths[paths.Length-1];
                 EnsureUnderStartupPath(path);
 
                 System.Uri httpUrl = new Uri(url);
