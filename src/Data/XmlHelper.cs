@@ -31,7 +31,7 @@ namespace App.Data
             DataTable datatable = data;
             if (data.TableName.Length == 0)
             {
-                datatable.TableName = "";
+                datatable.TableName = "Table";
             }
             data.WriteXml(writer);
             data.WriteXmlSchema(writer);
@@ -45,6 +45,7 @@ namespace App.Data
             TextReader reader = new StringReader(xml.Substring(xml.IndexOf("<?xml version=")));
             Table = new DataTable();
             Table.ReadXmlSchema(reader);
+            Table.ReadXml(new StringReader(xml.Substring(0, xml.IndexOf("<?xml version="))));
             return Table;
         }
 
