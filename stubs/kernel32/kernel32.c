@@ -112,9 +112,10 @@ static int add(char *buffer, int size, int pos, const char *name)
 int GetPrivateProfileString(const char *section, const char *key, const char *def, char *buffer, int size, const char *path)
 {
     Line *lines;
-    int n = load(path, &lines), i, pos = 0, in = 0;
+    int n, i, pos = 0, in = 0;
     const char *value = def ? def : "";
     if (size <= 0) return 0;
+    n = load(path, &lines);
     for (i = 0; i < n; i++)
     {
         if (lines[i].kind == SECTION)
