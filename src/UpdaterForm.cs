@@ -163,7 +163,7 @@ namespace App
                 IniFile data = new IniFile(System.Windows.Forms.Application.StartupPath + "\\SetUp.ini");
 
                 string userversion = data.ReadString("INFO", "Version", "");
-                int userKeyPort = Convert.ToInt32(userversion.Replace(".", "").Trim());//本地文件版本号
+                Version userKeyPort = new Version(userversion.Trim());//本地文件版本号
 
                 this.Invoke(new TextUpdateHandler(userinfos), new object[] { userversion });
 
@@ -178,19 +178,20 @@ namespace App
                     this.Invoke(new TextUpdateHandler(serverxmlinfos), new object[] { serverversion.InnerText });
 
                     //比较版本号
-                    if (Convert.ToInt32(serverversion.InnerText.Replace(".", "").Trim()) > userKeyPort)
+                    if (new Version(serverversion.InnerText.Trim()) > userKeyPort)
                     {
-                        this.WindowState = FormWindowState.Normal;//打开窗口并等待下载动作完成
+                        this.Invoke((MethodInvoker)delegate { this.WindowState = FormWindowState.Normal; });//打开窗口并等待下载动作完成
 
                         this.Invoke(new TextUpdateHandler(infos), new object[] { "有更新文件，正在下载！" });
 
                         XmlNodeList updateInfo = xml.SelectSingleNode("update").SelectSingleNode("UPDATEINFO").ChildNodes;
 
+                        bool completed = true;
                         for (int i = 0; (i < updateInfo.Count && CancelRequested == false); i++)
                         {
-                            DownloadFile(updateInfo[i].Attributes["storeName"].Value, updateInfo[i].Attributes["soucrName"].Value);
+                            completed = DownloadFile(updateInfo[i].Attributes["storeName"].Value, updateInfo[i].Attributes["soucrName"].Value) && completed;
                         }
-                        data.WriteString("INFO", "Version", serverversion.InnerText);
+                        if (completed && CancelRequested == false) data.WriteString("INFO", "Version", serverversion.InnerText);//全部下载完成才保存新版本号
                     }
                 }
                 this.Invoke(new TextUpdateHandler(exitdown), new object[] { "" });
@@ -300,7 +301,7 @@ namespace App
                 long contentLength = httpResp.ContentLength;
                 long pointers = 0;
 
-                while (pointers < contentLength)//当文件没读取完时一直读取
+                while (contentLength < 0 || pointers < contentLength)//当文件没读取完时一直读取，长度未知时读到流结束
                 {
                     byte[] bytes = new byte[1];
                     //从响应流中读取数据

@@ -30,8 +30,10 @@ namespace App.Tests
             ini.WriteInt("INFO", "Count", 42);
             ini.WriteBool("Other", "On", true);
             ini.WriteString("Other", "Bad", "abc");
+            ini.WriteString("Other", "Name", "中文名称");
 
             Assert.Equal("1.0.1", ini.ReadString("info", "VERSION"));
+            Assert.Equal("中文名称", ini.ReadString("Other", "Name"));
             Assert.Equal(42, ini.ReadInt("INFO", "Count", 0));
             Assert.True(ini.ReadBool("Other", "On", false));
             Assert.Equal("none", ini.ReadString("INFO", "Missing", "none"));
@@ -74,7 +76,7 @@ namespace App.Tests
             Assert.False(ini.KeyExists("INFO", "Name"));
             Assert.True(ini.KeyExists("INFO", "Version"));
 
-            Assert.True(ini.SectionExists("Other"));
+            Assert.True(ini.DeleteSection("Other"));
             StringCollection names = new StringCollection();
             ini.ReadSections(names);
             Assert.Equal(new[] { "INFO" }, Strings(names));

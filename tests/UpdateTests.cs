@@ -38,7 +38,8 @@ namespace App.Tests
                     HttpListenerContext context;
                     try { context = listener.GetContext(); } catch (HttpListenerException) { return; } catch (ObjectDisposedException) { return; }
                     byte[] body = Encoding.UTF8.GetBytes(pages[context.Request.Url.AbsolutePath]);
-                    context.Response.ContentLength64 = body.Length;
+                    if (context.Request.Url.AbsolutePath == "/b.txt") context.Response.SendChunked = true;
+                    else context.Response.ContentLength64 = body.Length;
                     context.Response.OutputStream.Write(body, 0, body.Length);
                     context.Response.Close();
                 }

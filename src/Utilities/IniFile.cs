@@ -56,8 +56,7 @@ namespace App.Utilities
             byte[] buffer = new byte[65535];//缓存为65535;
             int bufferlens = GetPrivateProfileString(section, key, Value, buffer, buffer.GetUpperBound(0), FilePath);//长度
 
-            string s = Encoding.GetEncoding(0).GetString(buffer);//0支持读取字母数字等
-            s = s.Substring(0, bufferlens);
+            string s = Encoding.GetEncoding(0).GetString(buffer, 0, bufferlens);//0支持读取字母数字等
             string values = s.Trim();
             return values;
         }
@@ -189,7 +188,7 @@ namespace App.Utilities
         /// </summary>
         /// <param name="section"></param>
         /// <returns></returns>
-        public bool SectionExists(string section)
+        public bool DeleteSection(string section)
         {
             bool deletes = WritePrivateProfileString(section, null, null, this.FilePath);
             if (deletes == true)
