@@ -14,7 +14,7 @@ namespace App.Properties
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "2.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class Resources2
+    internal class Resources
     {
 
         private static global::System.Resources.ResourceManager resourceMan;
@@ -22,7 +22,7 @@ namespace App.Properties
         private static global::System.Globalization.CultureInfo resourceCulture;
 
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal Resources2()
+        internal Resources()
         {
         }
 
@@ -36,7 +36,7 @@ namespace App.Properties
             {
                 if ((object.ReferenceEquals(resourceMan, null)))
                 {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("RedDove.Properties.Resources", typeof(Resources2).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("RedDove.Properties.Resources", typeof(Resources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
