@@ -150,8 +150,8 @@ namespace App
 
         private void FadminUpdate_Load(object sender, EventArgs e)
         {
-            Thread downloadpath = new Thread(new ThreadStart(downloads));
-            downloadpath.Start();
+            Thread downloadThread = new Thread(new ThreadStart(downloads));
+            downloadThread.Start();
         }
         /// <summary>
         /// 下载程序更新文件
@@ -163,22 +163,22 @@ namespace App
                 IniFile data = new IniFile(System.Windows.Forms.Application.StartupPath + "\\SetUp.ini");
 
                 string userversion = data.ReadString("INFO", "Version", "");
-                Version userKeyPort = new Version(userversion.Trim());//本地文件版本号
+                Version localVersion = new Version(userversion.Trim());//本地文件版本号
 
                 this.Invoke(new TextUpdateHandler(userinfos), new object[] { userversion });
 
                 //获取升级信息
-                PageFetcher itgWeb = new PageFetcher();
-                string xmlinfo = itgWeb.Get("UPDATE");
-                XmlHelper idataset = new XmlHelper();
-                System.Xml.XmlDocument xml = idataset.LoadXmlDocument(xmlinfo);
+                PageFetcher pageFetcher = new PageFetcher();
+                string xmlinfo = pageFetcher.Get("UPDATE");
+                XmlHelper xmlHelper = new XmlHelper();
+                System.Xml.XmlDocument xml = xmlHelper.LoadXmlDocument(xmlinfo);
                 System.Xml.XmlNode serverversion = xml.SelectSingleNode("update").SelectSingleNode("Version");//当前最新版本号 
                 if (serverversion != null)
                 {
                     this.Invoke(new TextUpdateHandler(serverxmlinfos), new object[] { serverversion.InnerText });
 
                     //比较版本号
-                    if (new Version(serverversion.InnerText.Trim()) > userKeyPort)
+                    if (new Version(serverversion.InnerText.Trim()) > localVersion)
                     {
                         this.Invoke((MethodInvoker)delegate { this.WindowState = FormWindowState.Normal; });//打开窗口并等待下载动作完成
 

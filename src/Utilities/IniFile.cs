@@ -139,11 +139,11 @@ namespace App.Utilities
         {
             byte[] buffers = new byte[16384];
             int bufferlens = GetPrivateProfileString(section, null, null, buffers, buffers.GetUpperBound(0), FilePath);
-            GetStringsFormBuffer(buffers, bufferlens, values);
+            GetStringsFromBuffer(buffers, bufferlens, values);
         }
 
 
-        private void GetStringsFormBuffer(byte[] buffer, int bufflen, StringCollection values)
+        private void GetStringsFromBuffer(byte[] buffer, int bufflen, StringCollection values)
         {
             values.Clear();
             if (bufflen != 0)
@@ -165,7 +165,7 @@ namespace App.Utilities
             byte[] buffers = new byte[65535];//化为65535
             int bufferlens = 0;
             bufferlens = GetPrivateProfileString(null, null, null, buffers, buffers.GetUpperBound(0), FilePath);
-            GetStringsFormBuffer(buffers, bufferlens, value);
+            GetStringsFromBuffer(buffers, bufferlens, value);
         }
         /// <summary>
         /// 读取节下的所有键值
