@@ -218,7 +218,7 @@ namespace App
             }
             catch (Exception err)
             {
-                MessageBox.Show(err.Message.ToString());
+                MessageBox.Show(err.Message);
                 System.Windows.Forms.Application.ExitThread();
                 System.Windows.Forms.Application.Exit(); 
             }
@@ -319,7 +319,7 @@ namespace App
             }
             catch (Exception err)
             {
-                MessageBox.Show(err.Message.ToString());
+                MessageBox.Show(err.Message);
                 return false;
             }
         }

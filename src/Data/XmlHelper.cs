@@ -28,10 +28,9 @@ namespace App.Data
         public string SerializeTable(DataTable data)
         {
             TextWriter writer = new StringWriter();
-            DataTable datatable = data;
             if (data.TableName.Length == 0)
             {
-                datatable.TableName = "Table";
+                data.TableName = "Table";
             }
             data.WriteXml(writer);
             data.WriteXmlSchema(writer);

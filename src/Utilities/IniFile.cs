@@ -40,15 +40,7 @@ namespace App.Utilities
 
         public bool WriteString(string section, string key, string Value)
         {
-            bool writes = WritePrivateProfileString(section, key, Value, this.FilePath);//true / false
-            if (writes == true)
-            {
-                return true;
-            }
-            else
-            {
-                return false;
-            }
+            return WritePrivateProfileString(section, key, Value, this.FilePath);//true / false
         }
 
         public string ReadString(string section, string key, string Value)
@@ -57,8 +49,7 @@ namespace App.Utilities
             int bufferlens = GetPrivateProfileString(section, key, Value, buffer, buffer.GetUpperBound(0), FilePath);//长度
 
             string s = Encoding.GetEncoding(0).GetString(buffer, 0, bufferlens);//0支持读取字母数字等
-            string values = s.Trim();
-            return values;
+            return s.Trim();
         }
 
         public string ReadString(string section, string key)
@@ -163,8 +154,7 @@ namespace App.Utilities
         public void ReadSections(StringCollection value)
         {
             byte[] buffers = new byte[65535];//化为65535
-            int bufferlens = 0;
-            bufferlens = GetPrivateProfileString(null, null, null, buffers, buffers.GetUpperBound(0), FilePath);
+            int bufferlens = GetPrivateProfileString(null, null, null, buffers, buffers.GetUpperBound(0), FilePath);
             GetStringsFromBuffer(buffers, bufferlens, value);
         }
         /// <summary>
@@ -190,15 +180,7 @@ namespace App.Utilities
         /// <returns></returns>
         public bool DeleteSection(string section)
         {
-            bool deletes = WritePrivateProfileString(section, null, null, this.FilePath);
-            if (deletes == true)
-            {
-                return true;
-            }
-            else
-            {
-                return false;
-            }
+            return WritePrivateProfileString(section, null, null, this.FilePath);
         }
 
         public void DeleteKey(string section, string key)
@@ -215,8 +197,7 @@ namespace App.Utilities
         {
             StringCollection Strings = new StringCollection();
             ReadKeys(section, Strings);
-            bool several = Strings.IndexOf(Key) > -1;
-            return several;
+            return Strings.IndexOf(Key) > -1;
         }
 
 

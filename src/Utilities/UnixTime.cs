@@ -20,9 +20,7 @@ namespace App.Utilities {
         public static DateTime FromUnixTime(double timeStamp)
         {
             DateTime dateTimeStart = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-            DateTime dt = DateTime.MinValue;
-            dt = dateTimeStart.AddSeconds(timeStamp);
-            return dt;
+            return dateTimeStart.AddSeconds(timeStamp);
         }
         /// <summary>
         /// DateTime时间格式转换为Unix时间戳格式
@@ -31,12 +29,9 @@ namespace App.Utilities {
         /// <returns>Unix时间戳格式</returns>
         public static int ToUnixTime(System.DateTime time)
         {
-            double intResult = 0;
             System.DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1));
 
-            intResult = (time - startTime).TotalSeconds;
-            int time1 = Convert.ToInt32(intResult);
-            return time1;
+            return Convert.ToInt32((time - startTime).TotalSeconds);
         }
         /// <summary>
         /// 当前时间转换为时间戳
@@ -44,11 +39,8 @@ namespace App.Utilities {
         /// <returns></returns>
         public static int UnixTimeNow()
         {
-            double intResult = 0;
             System.DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1));
-            intResult = (DateTime.Now - startTime).TotalSeconds;
-            int time1 = Convert.ToInt32(intResult);
-            return time1;
+            return Convert.ToInt32((DateTime.Now - startTime).TotalSeconds);
         }
     }
 }
